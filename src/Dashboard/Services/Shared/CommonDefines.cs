@@ -13,4 +13,12 @@ namespace Dashboard.Services.Shared
         INSTALL_FINISH_INSTALL,
         INSTALL_FINISH_UNINSTALL
     }
+
+    public enum SplashScreenType
+    {
+        InstallSuccessScreen,
+        InstallSuccessAndLaunchScreen,
+        UninstallSuccessScreen,
+        LaunchScreen
+    }
 }
