@@ -117,7 +117,7 @@ namespace TaskScheduler
             {
                 foreach (IExecAction action in Definition.ExecActions)
                 {
-                    _running.Add(Process.Start(new ProcessStartInfo(action.Path) { WorkingDirectory = action.WorkingDirectory, UseShellExecute = false }));
+                    _running.Add(Process.Start(new ProcessStartInfo(action.Path) { WorkingDirectory = action.WorkingDirectory }));
                 }
             }
 

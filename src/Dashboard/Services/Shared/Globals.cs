@@ -56,7 +56,7 @@ namespace Dashboard.Services.Shared
 
         public static void CallSystem(string commandLine)
         {
-            ProcessStartInfo procInfo = new ProcessStartInfo("cmd.exe", "/c \"" + commandLine + "\"");
+            ProcessStartInfo procInfo = new ProcessStartInfo("cmd.exe", "/c " + commandLine);
             procInfo.UseShellExecute = false;
             procInfo.CreateNoWindow = true;
             using (Process proc = Process.Start(procInfo))
