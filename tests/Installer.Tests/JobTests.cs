@@ -3,6 +3,7 @@ using System.ComponentModel;
 using Common;
 using System.IO;
 using System.Threading;
+using System.Windows.Threading;
 using Dashboard.Services.Shared;
 using Installer.Core;
 using Installer.ViewModels;
@@ -73,7 +74,8 @@ namespace Installer.Tests
         [Fact]
         public void InstallPutsEverythingInPlace()
         {
-            Assert.IsType<SuccessOrExitViewModel>(Install());
+            // A fresh install goes on to the analytics question: no launch button yet
+            Assert.Equal("Hidden", Assert.IsType<SuccessOrExitViewModel>(Install()).ButtonVisibility);
 
             string folder = Globals.DashboardFolder;
             Assert.True(File.Exists(folder + Globals.DashboardExe));
@@ -139,7 +141,7 @@ namespace Installer.Tests
             _registry.SetVersion("7.0.0.0");
             _registry.SetInstallPath(Globals.DashboardFolder);
 
-            Assert.IsType<SuccessOrExitViewModel>(Install(uninstallFirst: true));
+            Assert.Equal("Visible", Assert.IsType<SuccessOrExitViewModel>(Install(uninstallFirst: true)).ButtonVisibility);
 
             Assert.False(File.Exists(Globals.DashboardFolder + "old.txt"));
             Assert.True(File.Exists(Globals.DashboardFolder + Globals.DashboardExe));
@@ -160,6 +162,55 @@ namespace Installer.Tests
             Assert.False(File.Exists(Globals.GetStartMenuPath() + Globals.GetDesktopIconName()));
             Assert.Equal(0, _registry.IsInstalled());
             Assert.Null(Registry.LocalMachine.OpenSubKey(UninstallKey));
+        }
+    
+        private static object DashboardValue(string name)
+        {
+            using (RegistryKey key = Registry.LocalMachine.OpenSubKey("SOFTWARE\\SelleTor\\Dashboard"))
+            {
+                return key.GetValue(name);
+            }
+        }
+
+        [Fact]
+        public void LanguageSwitchTranslatesThePage()
+        {
+            TranslationHandler.SelectedLanguageCode = "en-US";
+            InstallViewModel page = new InstallViewModel(_store);
+
+            page.SelectedLanguage = "Deutsch";
+            Assert.Equal("Willkommen! " + Globals.DashboardDisplayName + " wird auf Ihrem Computer installiert.", page.PageDescription);
+            Assert.Equal("Installieren", page.InstallBtnText);
+            Assert.Equal("Abbrechen", page.CancelBtnText);
+            Assert.Equal("de-DE", DashboardValue("Language"));
+
+            page.SelectedLanguage = "English";
+            Assert.Equal("Install", page.InstallBtnText);
+            Assert.Equal("en-US", DashboardValue("Language"));
+        }
+
+        [Fact]
+        public void AnalyticsAnswerIsRecorded()
+        {
+            DispatcherFrame frame = new DispatcherFrame();
+            _store.CurrentViewModelChanged += () => frame.Continue = false;
+            DispatcherTimer timeout = new DispatcherTimer { Interval = TimeSpan.FromSeconds(20) };
+            timeout.Tick += (sender, e) => frame.Continue = false;
+            timeout.Start();
+
+            new SuccessOrExitViewModel(_store, SplashScreenType.InstallSuccessScreen);
+            Dispatcher.PushFrame(frame);
+            timeout.Stop();
+
+            AnalyticsViewModel analytics = Assert.IsType<AnalyticsViewModel>(_store.CurrentPageViewModel);
+            analytics.AgreeToShareCommand.Execute(null);
+            Assert.Equal(1, DashboardValue("AnalyticsOptIn"));
+            SuccessOrExitViewModel launch = Assert.IsType<SuccessOrExitViewModel>(_store.CurrentPageViewModel);
+            Assert.Equal("Launch", launch.ButtonText);
+
+            analytics.DeclineToShareCommand.Execute(null);
+            Assert.Equal(0, DashboardValue("AnalyticsOptIn"));
+            Assert.IsType<SuccessOrExitViewModel>(_store.CurrentPageViewModel);
         }
     }
 }

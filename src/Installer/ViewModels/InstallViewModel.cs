@@ -508,8 +508,8 @@ namespace Installer.ViewModels
         }
 
         /// <summary>
-        /// Runs on the UI thread. Error takes precedence over cancellation, and success leads to
-        /// the launch page.
+        /// Runs on the UI thread. Error takes precedence over cancellation; success leads to the
+        /// analytics question after a fresh install, and to the launch page after an upgrade.
         /// </summary>
         private void bgworker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
@@ -541,7 +541,7 @@ namespace Installer.ViewModels
             }
 
             Console.WriteLine("Success");
-            _navigationStore.CurrentPageViewModel = new SuccessOrExitViewModel(_navigationStore, SplashScreenType.InstallSuccessAndLaunchScreen);
+            _navigationStore.CurrentPageViewModel = new SuccessOrExitViewModel(_navigationStore, _uninstallFirst ? SplashScreenType.InstallSuccessAndLaunchScreen : SplashScreenType.InstallSuccessScreen);
         }
 
         private void OpenReleaseNotes()
