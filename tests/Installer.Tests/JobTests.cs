@@ -74,14 +74,20 @@ namespace Installer.Tests
         [Fact]
         public void InstallPutsEverythingInPlace()
         {
+            // Files that an earlier install left in the folder are overwritten
+            Directory.CreateDirectory(Globals.DashboardFolder + "DashboardNotificationManager");
+            File.WriteAllText(Globals.DashboardFolder + Globals.DashboardExe, "old");
+            File.WriteAllText(Globals.DashboardFolder + "DashboardNotificationManager\\DashboardNotificationManager.exe.config", "old");
+
             // A fresh install goes on to the analytics question: no launch button yet
             Assert.Equal("Hidden", Assert.IsType<SuccessOrExitViewModel>(Install()).ButtonVisibility);
 
             string folder = Globals.DashboardFolder;
-            Assert.True(File.Exists(folder + Globals.DashboardExe));
+            Assert.Equal("dashboard", File.ReadAllText(folder + Globals.DashboardExe));
             Assert.True(File.Exists(folder + Globals.SetupName));
             Assert.False(File.Exists(folder + Globals.DashboardZip));
             Assert.True(File.Exists(folder + "DashboardNotificationManager\\DashboardNotificationManager.exe"));
+            Assert.NotEqual("old", File.ReadAllText(folder + "DashboardNotificationManager\\DashboardNotificationManager.exe.config"));
             Assert.True(TaskRegistered());
             Assert.Contains("Target=" + folder + Globals.DashboardExe, File.ReadAllText(Globals.GetDesktopPath() + Globals.GetDesktopIconName()));
             Assert.True(File.Exists(Globals.GetStartMenuPath() + Globals.GetDesktopIconName()));
@@ -152,6 +158,10 @@ namespace Installer.Tests
         public void UninstallRemovesEverything()
         {
             Assert.IsType<SuccessOrExitViewModel>(Install());
+            // An install path recorded without its trailing separator: the folder that holds it keeps its files
+            string neighbour = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86) + "\\SelleTor\\Neighbour.txt";
+            File.WriteAllText(neighbour, "kept");
+            _registry.SetInstallPath(Globals.DashboardFolder.TrimEnd('\\'));
 
             UninstallViewModel page = new UninstallViewModel(_store);
             Assert.IsType<SuccessOrExitViewModel>(RunToNextPage(page.StartUninstallProcess));
@@ -162,6 +172,8 @@ namespace Installer.Tests
             Assert.False(File.Exists(Globals.GetStartMenuPath() + Globals.GetDesktopIconName()));
             Assert.Equal(0, _registry.IsInstalled());
             Assert.Null(Registry.LocalMachine.OpenSubKey(UninstallKey));
+            Assert.True(File.Exists(neighbour));
+            File.Delete(neighbour);
         }
     
         private static object DashboardValue(string name)

@@ -84,7 +84,7 @@ namespace Installer.Core
 
                 if (File.Exists(Globals.DashboardZip))
                 {
-                    ZipFile.ExtractToDirectory(Globals.DashboardZip, Globals.DashboardFolder);
+                    ResourceHelper.ExtractOverwriting(Globals.DashboardZip, Globals.DashboardFolder);
                     File.Delete(Globals.DashboardZip);
                 }
                 else

@@ -22,7 +22,7 @@ namespace Installer.Core
         {            
             if (File.Exists(resourceName))
             {
-                ZipFile.ExtractToDirectory(resourceName, path);
+                ExtractOverwriting(resourceName, path);
                 File.Delete(resourceName);
             }
             else
@@ -33,6 +33,28 @@ namespace Installer.Core
                                                                             Dashboard.Services.Shared.Globals.DashboardDisplayName,
                                                                             Dashboard.Services.Shared.Globals.InstallerDbVersion);
                 throw new Exception("custom:" + errorMessage);
+            }
+        }
+
+        // Like ZipFile.ExtractToDirectory, but replaces the files that an earlier install left there
+        public static void ExtractOverwriting(string zipPath, string path)
+        {
+            string root = Path.GetFullPath(path).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            using (ZipArchive archive = ZipFile.OpenRead(zipPath))
+            {
+                foreach (ZipArchiveEntry entry in archive.Entries)
+                {
+                    string target = Path.GetFullPath(Path.Combine(root, entry.FullName));
+                    if (!target.StartsWith(root, StringComparison.OrdinalIgnoreCase))
+                    {
+                        throw new IOException("Zip entry " + entry.FullName + " lies outside " + path);
+                    }
+                    Directory.CreateDirectory(Path.GetDirectoryName(target));
+                    if (entry.Name != "")
+                    {
+                        entry.ExtractToFile(target, true);
+                    }
+                }
             }
         }
     }

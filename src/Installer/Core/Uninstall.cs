@@ -56,10 +56,11 @@ namespace Installer.Core
             installPath = installPath?.Trim();
             if (installPath != null && installPath != "")
             {
-                DirectoryInfo parentDirectory = Directory.GetParent(installPath);
-                if (parentDirectory != null && parentDirectory.Exists)
+                // Files that RemoveTree left in the install folder; the folder that holds it is not touched
+                DirectoryInfo installDirectory = new DirectoryInfo(installPath);
+                if (installDirectory.Exists)
                 {
-                    foreach (FileInfo file in parentDirectory.GetFiles())
+                    foreach (FileInfo file in installDirectory.GetFiles())
                     {
                         try
                         {
