@@ -123,13 +123,16 @@ namespace Common
                     Stream objStrm = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceString);
                     if (objStrm != null)
                     {
-                        ResourceReader reader = new ResourceReader(objStrm);
-                        IDictionaryEnumerator enumerator = reader.GetEnumerator();
-                        while (enumerator.MoveNext())
+                        // Disposing the reader closes the stream too
+                        using (ResourceReader reader = new ResourceReader(objStrm))
                         {
-                            if (enumerator.Key.Equals(queryString))
+                            IDictionaryEnumerator enumerator = reader.GetEnumerator();
+                            while (enumerator.MoveNext())
                             {
-                                return enumerator.Value.ToString();
+                                if (enumerator.Key.Equals(queryString))
+                                {
+                                    return enumerator.Value.ToString();
+                                }
                             }
                         }
                     }

@@ -141,11 +141,14 @@ namespace Installer.Core
                     try
                     {
                         string CanaryExists = "CLSID\\{109DC3E4-B9FF-4AF3-9008-AB13705D4E5F}\\Instance\\{E9BBD754-6CF4-492E-BA89-782177A2771B}\\Instance\\{D37DAC4A-CEDC-453D-8659-6AD9451C9AA8}";
-                        if (Registry.ClassesRoot.OpenSubKey(CanaryExists) != null)
+                        using (RegistryKey canary = Registry.ClassesRoot.OpenSubKey(CanaryExists))
                         {
-                            // uninstall Azeroth HAL for case that the first installer installs Azeroth HAL
-                            Console.WriteLine("Uninstalling Azeroth HAL...");
-                            Globals.CallSystem("\"" + Globals.DashboardFolder + "azeroth_hal_setup.exe\" /uninstall /quiet /norestart");
+                            if (canary != null)
+                            {
+                                // uninstall Azeroth HAL for case that the first installer installs Azeroth HAL
+                                Console.WriteLine("Uninstalling Azeroth HAL...");
+                                Globals.CallSystem("\"" + Globals.DashboardFolder + "azeroth_hal_setup.exe\" /uninstall /quiet /norestart");
+                            }
                         }
                     }
                     catch (Exception ex)

@@ -59,7 +59,7 @@ namespace Installer.Core
             {
                 return -1;
             }
-            return 1;
+            return vals1.Length > vals2.Length ? 1 : 0;
         }
     }
 }

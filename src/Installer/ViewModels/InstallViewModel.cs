@@ -548,9 +548,9 @@ namespace Installer.ViewModels
         {
             try
             {
-                // Each "&" in the address is escaped as "^&" before it goes to the shell. A
-                // failure to open is only logged and the wizard carries on.
-                Process.Start(new ProcessStartInfo((Globals.DashboardURL + Globals.ReleaseNotesFile).Replace("&", "^&")) { UseShellExecute = true });
+                // The shell opens the address as it is, no command line between. A failure to
+                // open is only logged and the wizard carries on.
+                Process.Start(new ProcessStartInfo(Globals.DashboardURL + Globals.ReleaseNotesFile) { UseShellExecute = true });
             }
             catch (Exception e) 
             {
