@@ -132,12 +132,12 @@ namespace Installer.Core
 
             if (File.Exists(DashboardNotificationManagerPathOld))
             {
-                ProcessStartInfo procInfo_D2 = new ProcessStartInfo();
-                procInfo_D2.FileName = DashboardNotificationManagerPathOld;
-                procInfo_D2.Arguments = "-uninstall";
+                ProcessStartInfo procInfoOld = new ProcessStartInfo();
+                procInfoOld.FileName = DashboardNotificationManagerPathOld;
+                procInfoOld.Arguments = "-uninstall";
                 try
                 {
-                    using (Process proc = Process.Start(procInfo_D2))
+                    using (Process proc = Process.Start(procInfoOld))
                     {
                     }
                 }

@@ -15,10 +15,10 @@ namespace Installer.Core
     {
         private RegistryHelper registry;
         private string language;
-        public Install(string langauge)
+        public Install(string language)
         {
             registry = new RegistryHelper();
-            language = langauge;
+            this.language = language;
         }
 
         public void BeginInstall(BackgroundWorker bgworker, DoWorkEventArgs e)
@@ -140,8 +140,8 @@ namespace Installer.Core
                 {
                     try
                     {
-                        string CanaryExists = "CLSID\\{109DC3E4-B9FF-4AF3-9008-AB13705D4E5F}\\Instance\\{E9BBD754-6CF4-492E-BA89-782177A2771B}\\Instance\\{D37DAC4A-CEDC-453D-8659-6AD9451C9AA8}";
-                        using (RegistryKey canary = Registry.ClassesRoot.OpenSubKey(CanaryExists))
+                        string canaryKeyPath = "CLSID\\{109DC3E4-B9FF-4AF3-9008-AB13705D4E5F}\\Instance\\{E9BBD754-6CF4-492E-BA89-782177A2771B}\\Instance\\{D37DAC4A-CEDC-453D-8659-6AD9451C9AA8}";
+                        using (RegistryKey canary = Registry.ClassesRoot.OpenSubKey(canaryKeyPath))
                         {
                             if (canary != null)
                             {

@@ -119,10 +119,10 @@ namespace Installer.Core
             }
 
             // remove start menu icon
-            string shortcut2 = Globals.GetStartMenuPath() + Globals.GetDesktopIconName();
-            if (File.Exists(shortcut2))
+            string startMenuShortcut = Globals.GetStartMenuPath() + Globals.GetDesktopIconName();
+            if (File.Exists(startMenuShortcut))
             {
-                File.Delete(shortcut2);
+                File.Delete(startMenuShortcut);
             }
         }
     }

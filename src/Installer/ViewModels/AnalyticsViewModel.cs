@@ -182,7 +182,7 @@ namespace Installer.ViewModels
             Console.WriteLine("User has agreed to share!");
             // The choice is written before navigating; both answers lead to the same launch page.
             registry.SetAnalyticsOptIn(true);
-            RaiseAnalyticsCommplete();
+            RaiseAnalyticsComplete();
         }
         /// <summary>
         /// Event handler for decline to share. Writes to the registry whether user shares their analytics, then redirects to the launch screen.
@@ -191,12 +191,12 @@ namespace Installer.ViewModels
         {
             Console.WriteLine("User has declined to share!");
             registry.SetAnalyticsOptIn(false);
-            RaiseAnalyticsCommplete();
+            RaiseAnalyticsComplete();
         }
         /// <summary>
         /// Navigates to the launch screen.
         /// </summary>
-        private void RaiseAnalyticsCommplete()
+        private void RaiseAnalyticsComplete()
         {
             _navigationStore.CurrentPageViewModel = new SuccessOrExitViewModel(_navigationStore, SplashScreenType.LaunchScreen);
         }

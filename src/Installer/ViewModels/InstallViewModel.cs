@@ -51,7 +51,7 @@ namespace Installer.ViewModels
         /// Seeded from TranslationHandler so the combo box opens on the current language without
         /// writing the registry; only the setter writes a preference.
         /// </summary>
-        private string _selectedLangauge = TranslationHandler.GetLanguage();
+        private string _selectedLanguage = TranslationHandler.GetLanguage();
         private List<string> _comboBoxLanguages = null;
         private bool _languageBoxVisibility = true;
 
@@ -272,14 +272,14 @@ namespace Installer.ViewModels
         /// </summary>
         public string SelectedLanguage
         {
-            get { return _selectedLangauge; }
+            get { return _selectedLanguage; }
             set
             {
                 // The guard keeps a rebinding of the same language from rewriting the registry and
                 // rebuilding every label.
-                if (this._selectedLangauge != value)
+                if (this._selectedLanguage != value)
                 {
-                    this._selectedLangauge = value;
+                    this._selectedLanguage = value;
                     UpdateLanguagePreference();                    
                 }
             }
@@ -408,7 +408,7 @@ namespace Installer.ViewModels
         /// </summary>
         private void UpdateLanguagePreference()
         {
-            string languageCode = TranslationHandler.GetLanguageCode(_selectedLangauge);
+            string languageCode = TranslationHandler.GetLanguageCode(_selectedLanguage);
             TranslationHandler.SelectedLanguageCode = languageCode;
             // Write the new language to the registry as a preference for the future
             _registry.SetLanguage(languageCode);

@@ -84,7 +84,7 @@ namespace Installer.ViewModels
         }
 
         // DispatchTimer to control the timing of how long we should display the initial screen for
-        private DispatcherTimer dT = new DispatcherTimer();
+        private DispatcherTimer _stageTimer = new DispatcherTimer();
 
         public string ButtonVisibility
         {
@@ -174,10 +174,10 @@ namespace Installer.ViewModels
         {
             EventHandler basicTimerTick = new EventHandler(TransitionToAnalyticsViewModel);
 
-            dT.Tick += basicTimerTick;
+            _stageTimer.Tick += basicTimerTick;
             // Two seconds, built as hours, minutes, seconds.
-            dT.Interval = new TimeSpan(0, 0, 2);
-            dT.Start();
+            _stageTimer.Interval = new TimeSpan(0, 0, 2);
+            _stageTimer.Start();
         }
 
         /// <summary>
@@ -188,7 +188,7 @@ namespace Installer.ViewModels
         private void TransitionToAnalyticsViewModel(object sender, EventArgs e)
         {
             // Stopping first keeps a second tick from creating another analytics page.
-            dT.Stop();
+            _stageTimer.Stop();
             Console.WriteLine("Transitioning to analytics opt-in screen");
             _navigationStore.CurrentPageViewModel = new AnalyticsViewModel(_navigationStore);
         }
