@@ -49,9 +49,8 @@ namespace Common
         {
             get
             {
-                Dictionary<string, string>.KeyCollection languages = _languages.Keys;
                 List<string> supportedLanguages = new List<string>();
-                foreach (string l in languages)
+                foreach (string l in _languages.Keys)
                 {
                     supportedLanguages.Add(l);
                 }
@@ -208,10 +207,9 @@ namespace Common
 
         internal static string GetLanguage()
         {
-            Dictionary<string, string>.KeyCollection keyColl = _languages.Keys;
             string language = _defaultLanguageKey;
 
-            foreach (string l in keyColl)
+            foreach (string l in _languages.Keys)
             {
                 if (_languages[l] == SelectedLanguageCode)
                 {

@@ -34,9 +34,7 @@ namespace Installer.Core
         {
             if (value is BackgroundType)
             {
-                BackgroundType bgType = (BackgroundType)value;
-
-                switch (bgType)
+                switch ((BackgroundType)value)
                 {
                     case BackgroundType.Dark:
                         return Dark;

@@ -193,7 +193,6 @@ namespace Installer.Core
             try
             {
                 Console.WriteLine("Downloading Dashboard");
-                string url;
                 if (!Globals.CheckNetwork())
                 {
                     Console.WriteLine("Error: No internet connection");
@@ -201,7 +200,7 @@ namespace Installer.Core
                                                                                 "0x" + ErrorCodes.ERROR_INTERNET_CONNECTION_FAILED.ToString("x2"));
                     throw new Exception("custom:" + errorMessage);
                 }
-                url = Globals.DashboardURL + Globals.AppUrl + Globals.InstallerDbVersion + "/";
+                string url = Globals.DashboardURL + Globals.AppUrl + Globals.InstallerDbVersion + "/";
                 using (WebClient client = new WebClient())
                 {
                     client.DownloadFile(url + Globals.DashboardZip, Globals.DashboardFolder + Globals.DashboardZip);
@@ -233,8 +232,7 @@ namespace Installer.Core
                     }
                 }
 
-                string checksum = string.Empty;
-                checksum = System.IO.File.ReadAllText(Globals.DashboardFolder + Globals.DashboardChecksum).Trim();
+                string checksum = File.ReadAllText(Globals.DashboardFolder + Globals.DashboardChecksum).Trim();
                 Console.WriteLine("Dashboard file hash {0} \nChecksum file hash: {1}", fileHash, checksum);
                 if (checksum != fileHash)
                 {

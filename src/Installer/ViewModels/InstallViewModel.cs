@@ -489,7 +489,7 @@ namespace Installer.ViewModels
                 ((Uninstall)e.Argument).BeginUninstall(bgw, e);
             }
 
-            Install inst = (e.Argument as Install);
+            Install inst = e.Argument as Install;
             if (inst == null)
             {
                 inst = new Install(BaseViewModel._language);
@@ -519,7 +519,7 @@ namespace Installer.ViewModels
                 string msg = e.Error.Message;
                 if (e.Error is TranslationHandlerException)
                 {
-                    TranslationHandlerException error = ((TranslationHandlerException)e.Error);
+                    TranslationHandlerException error = (TranslationHandlerException)e.Error;
                     // Translation errors show their code in hex with at least two digits, e.g.
                     // code 10 gives "custom:Error 0x0a".
                     msg = "custom:Error 0x" + error.ErrorCode.ToString("x2");

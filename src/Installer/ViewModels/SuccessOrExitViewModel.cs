@@ -172,9 +172,7 @@ namespace Installer.ViewModels
         /// </summary>
         public void StartStageTimer()
         {
-            EventHandler basicTimerTick = new EventHandler(TransitionToAnalyticsViewModel);
-
-            _stageTimer.Tick += basicTimerTick;
+            _stageTimer.Tick += TransitionToAnalyticsViewModel;
             // Two seconds, built as hours, minutes, seconds.
             _stageTimer.Interval = new TimeSpan(0, 0, 2);
             _stageTimer.Start();
